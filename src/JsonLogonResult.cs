@@ -1,0 +1,7 @@
+namespace CredentialForms
+{
+    class JsonLogonResult : JsonAuthenticationResult
+    {
+        public JsonSession session;
+    }
+}

@@ -1,0 +1,9 @@
+namespace CredentialForms
+{
+    class JsonResource
+    {
+        public long id;
+        public string name;
+        public bool system;
+    }
+}
