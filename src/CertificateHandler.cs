@@ -1,7 +1,6 @@
 using CefSharp;
 using CefSharp.Handler;
 using System.Threading.Tasks;
-using static SolneTroAuthenticationProvider.TallaLia;
 
 namespace CredentialForms
 {

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Windows.Forms;
-using static SolneTroAuthenticationProvider.TallaLia;
 
 namespace CredentialForms
 {
@@ -25,7 +24,7 @@ namespace CredentialForms
                 {
                     foreach (string SubKeyName in Key.GetSubKeyNames())
                     {
-                        if (SubKeyName == sid.ToString())
+                        if (string.Equals(SubKeyName, sid.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
                             using (RegistryKey SubKey = Registry.LocalMachine.OpenSubKey(string.Format(@"{0}\{1}", ROOT_PROFILE_KEY, SubKeyName)))
                             {

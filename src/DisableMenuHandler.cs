@@ -1,6 +1,5 @@
 using CefSharp;
 using System.Windows.Forms;
-using static SolneTroAuthenticationProvider.TallaLia;
 
 namespace CredentialForms
 {
