@@ -55,8 +55,6 @@ namespace CefSharp
 
         public static bool Initialize(WinForms.CefSettings settings)
         {
-            if (IsInitialized)
-                throw new InvalidOperationException("Cef can only be initialized once");
             return IsInitialized = true;
         }
     }
