@@ -51,7 +51,9 @@ namespace CredentialForms
                 using (CryptoStream cs = new CryptoStream(memoryStream, aesAlg.CreateDecryptor(), CryptoStreamMode.Read))
                 {
                     byte[] dataDecrypted = new byte[data.Length];
-                    cs.Read(dataDecrypted, 0, dataDecrypted.Length);
+                    int read = 0, count;
+                    while ((count = cs.Read(dataDecrypted, read, dataDecrypted.Length - read)) > 0)
+                        read += count;
                     return dataDecrypted;
                 }
             }

@@ -86,7 +86,8 @@ namespace CredentialForms
 
             v.ShowDialog(w);
 
-            cachedStates.Add(cacheKey, state);
+            if (state.Connected)
+                cachedStates.Add(cacheKey, state);
 
             Logger.Write(string.Format("Allow Networkless Login: {0}", state.AllowPasswordOnly));
             Logger.Write(string.Format("Autostart: {0}", state.AutoStartPasswordless));
@@ -106,6 +107,7 @@ namespace CredentialForms
 
             Logger.Write("Looking up user account " + username);
             var v = new VerifyForm();
+            bool synchronized = false;
             v.Operation = proxy =>
             {
                 var verifyForm = (VerifyForm)proxy;
@@ -124,13 +126,14 @@ namespace CredentialForms
 
                 var localAccount = new LocalAccount(userInformation);
                 localAccount.SyncToLocalUser();
+                synchronized = true;
 
 
             };
             var w = Control.FromHandle(new IntPtr(GetForegroundWindow()));
             v.ShowDialog(w);
 
-            return true;
+            return synchronized;
 
         }
 
@@ -270,8 +273,8 @@ namespace CredentialForms
                 string vpnOptions = (string)Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\SolneTro\\Credential Provider", "VPNOptions", "-BDMSTU");
                 if (vpnOptions != null)
                 {
-                    vpnOptions = vpnOptions.Replace("${domain}", domain);
-                    vpnOptions = vpnOptions.Replace("${username}", username);
+                    vpnOptions = vpnOptions.Replace("${domain}", "\"" + domain?.Replace("\"", "\\\"") + "\"");
+                    vpnOptions = vpnOptions.Replace("${username}", "\"" + username?.Replace("\"", "\\\"") + "\"");
                 }
 
                 System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo();
@@ -283,7 +286,7 @@ namespace CredentialForms
                 {
                     vpnConnection = vpnConnection.Replace("${domain}", domain);
                     vpnConnection = vpnConnection.Replace("${username}", username);
-                    psi.Arguments = "-- " + vpnOptions + " --create " + vpnConnection;
+                    psi.Arguments = "-- " + vpnOptions + " --create \"" + vpnConnection.Replace("\"", "\\\"") + "\"";
                 }
                 else
                 {

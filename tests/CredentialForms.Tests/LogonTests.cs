@@ -40,6 +40,7 @@ namespace CredentialForms.Tests
             Assert.False(state.Connected);
             Assert.True(state.AllowPasswordOnly);
             Assert.Equal("Reset Password", state.ResetPasswordText);
+            Assert.True(helper.GetLogonState(0, "unreachable", null, null).Connected);
         }
 
         [Fact]
