@@ -20,7 +20,7 @@ namespace CredentialForms
         public string Username { get; set; }
         public string Password { get; set; }
 
-        public static void Intialize()
+        public static void Initialize()
         {
             if (!Cef.IsInitialized)
                 Cef.Initialize(new CefSettings());

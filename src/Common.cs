@@ -81,7 +81,7 @@ namespace CredentialForms
             }
             return url;
         }
-        public static int GeUIDelay()
+        public static int GetUIDelay()
         {
             return (int)Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\SolneTro\Credential Provider", "UIDelay", 1000);
         }

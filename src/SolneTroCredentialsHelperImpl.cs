@@ -166,7 +166,7 @@ namespace CredentialForms
 
             if (mfaRequired)
             {
-                Browser.Intialize();
+                Browser.Initialize();
                 var b = new Browser(GetURL());
 
                 b.Scheme = scheme;
@@ -198,7 +198,7 @@ namespace CredentialForms
 
         public void ShowAccountUnlockDialog(int pHwnd)
         {
-            Browser.Intialize();
+            Browser.Initialize();
             var b = new Browser(GetURL());
 
             b.Scheme = "accountUnlock";
@@ -212,7 +212,7 @@ namespace CredentialForms
 
         public void ShowPasswordResetDialog(nint pHwnd)
         {
-            Browser.Intialize();
+            Browser.Initialize();
             var b = new Browser(GetURL());
 
             b.Scheme = "passwordReset";

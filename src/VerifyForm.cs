@@ -53,7 +53,7 @@ namespace CredentialForms
                 {
                     SolneTro.CredentialProvider.Logger.Write(ex.ToString());
                 }
-                int remaining = Common.GeUIDelay() - (int)watch.ElapsedMilliseconds;
+                int remaining = Common.GetUIDelay() - (int)watch.ElapsedMilliseconds;
                 if (remaining > 0)
                     Thread.Sleep(remaining);
                 BeginInvoke((Action)Close);
