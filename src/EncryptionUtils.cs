@@ -65,10 +65,10 @@ namespace CredentialForms
             return Base64Encode(encrypt(key, iv, strBytes));
         }
 
-        public static String decryptString(String plainText, byte[] key, byte[] iv)
+        public static String decryptString(String cipherText, byte[] key, byte[] iv)
         {
-            byte[] encrytpedBytes = Base64Decode(plainText);
-            byte[] bytes = decrypt(key, iv, encrytpedBytes);
+            byte[] encryptedBytes = Base64Decode(cipherText);
+            byte[] bytes = decrypt(key, iv, encryptedBytes);
             int l = bytes.Length;
             while (l > 0 && bytes[l - 1] == 0) l--;
             return Encoding.UTF8.GetString(bytes, 0, l);
