@@ -34,7 +34,7 @@ namespace CredentialForms.Example
                     helper.ShowAccountUnlockDialog(0);
                     break;
                 case "reset 1":
-                    helper.ShowPasswordResetDialog(0);
+                    helper.ShowPasswordResetDialog(IntPtr.Zero);
                     break;
                 case "account 3":
                     Console.WriteLine("Result: " + helper.CreateOrUpdateDirectoryAccount(args[1], args[2]));

@@ -11,7 +11,7 @@ namespace CredentialForms
         bool CreateOrUpdateDirectoryAccount(string username, string password);
         LogonResult ShowMFADialog(IWin32Window hwnd, string scheme, string domain, string username, string password);
         void ShowAccountUnlockDialog(int pHwnd);
-        void ShowPasswordResetDialog(nint pHwnd);
+        void ShowPasswordResetDialog(IntPtr pHwnd);
         bool IsMultiFactorAuthenticationRequired(string scheme, string domain, string username);
         bool IsPasswordCached(string domain, string username);
         string GetURL();

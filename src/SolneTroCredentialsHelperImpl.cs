@@ -210,7 +210,7 @@ namespace CredentialForms
             b.ShowDialog(owner);
         }
 
-        public void ShowPasswordResetDialog(nint pHwnd)
+        public void ShowPasswordResetDialog(IntPtr pHwnd)
         {
             Browser.Initialize();
             var b = new Browser(GetURL());

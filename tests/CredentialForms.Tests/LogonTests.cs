@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Win32;
 using Xunit;
 
@@ -71,7 +72,7 @@ namespace CredentialForms.Tests
         public void UnlockAndResetOpenTheServersFlows()
         {
             helper.ShowAccountUnlockDialog(0);
-            helper.ShowPasswordResetDialog(0);
+            helper.ShowPasswordResetDialog(IntPtr.Zero);
             Assert.Contains(server.Requests, r => r.StartsWith("POST /app/api/logon/accountUnlock "));
             Assert.Contains(server.Requests, r => r.StartsWith("POST /app/api/logon/passwordReset "));
         }
