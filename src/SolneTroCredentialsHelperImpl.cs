@@ -1,4 +1,3 @@
-using CredentialForms;
 using CredentialForms.Properties;
 using SolneTro.CredentialProvider;
 using Newtonsoft.Json;
@@ -137,7 +136,7 @@ namespace CredentialForms
 
         }
 
-        public LogonResult ShowMFADialog(IWin32Window _hwnd, string scheme, string domain, string username, string password)
+        public LogonResult ShowMFADialog(IWin32Window hwnd, string scheme, string domain, string username, string password)
         {
             var v = new VerifyForm();
             var logonState = new LogonStateImpl();
@@ -176,7 +175,7 @@ namespace CredentialForms
 
                 b.ShowDialog(w);
 
-                var logonResultImpl = new LogonResultImpl(
+                return new LogonResultImpl(
                     true,
                     true,
                     b.isAuthenticated(),
@@ -184,7 +183,6 @@ namespace CredentialForms
                     b.Username,
                     b.Password
                 );
-                return logonResultImpl;
             }
             return new LogonResultImpl(
                     logonState.Connected,
